@@ -1,0 +1,36 @@
+using System;
+using System.Net;
+
+namespace InputOutputHelper
+{
+	public interface IConnection : IDisposable
+	{
+		bool IsOpen { get; }
+		void SetLogger(ILoggableIO logger = null);
+	}
+
+	public interface IPointToPointConnection : IConnection
+	{
+		void SendMessage(string message);
+	}
+
+	public interface IPointToMultipointConnection : IConnection
+	{
+		void SendMessage(IPEndPoint remoteIpEndPoint, string message);
+	}
+
+	public interface IAsciiPointToPointConnection : IPointToPointConnection
+	{
+		event EventHandler<MsgReceivedEventArgs<string>> MessageReceived;
+
+		string GetResponseForMessage(string message, string expectedAnswerPrefix, int tmoutMs = 1000);
+		void Open(DigitalConnectionParameters connectionParams, params string[] receivedMessageDelimiter);
+	}
+
+	public interface IBinaryPointToPointConnection : IPointToPointConnection
+	{
+		event EventHandler<MsgReceivedEventArgs<byte>> ByteReceived;
+
+		void SendMessage(byte[] buffer, int count);
+	}
+}
