@@ -39,7 +39,7 @@ namespace InputOutputHelper
 
 			_receivedMessageDelimiters = receivedMessageDelimiter;
 
-			Open((ComDataParameters)connectionParams);
+			base.Open((ComDataParameters)connectionParams);
 		}
 
 		public void SendMessage(string message)

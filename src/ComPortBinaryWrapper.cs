@@ -10,7 +10,7 @@ namespace InputOutputHelper
 	{
 		public void Open(DigitalConnectionParameters connectionParams)
 		{
-			Open(connectionParams as ComDataParameters);
+			base.Open(connectionParams as ComDataParameters);
 		}
 
 		public void SendMessage(byte[] buffer, int count)
@@ -22,6 +22,16 @@ namespace InputOutputHelper
 				return;
 
 			Port.Write(buffer, 0, count);
+		}
+
+		public void SendMessage(string message)
+		{
+			if (Port == null)
+				return;
+
+			Port.Write(message);
+
+			Logger?.LogOutput(message);
 		}
 
 		protected override void OnDataReceived()

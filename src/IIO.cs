@@ -3,6 +3,15 @@ using System.Net;
 
 namespace InputOutputHelper
 {
+	/// <summary>
+	/// Hook that the caller hands in to see the text that a connection writes and reads.
+	/// </summary>
+	public interface ILoggableIO
+	{
+		void LogInput(string message);
+		void LogOutput(string message);
+	}
+
 	public interface IConnection : IDisposable
 	{
 		bool IsOpen { get; }

@@ -23,6 +23,12 @@ namespace InputOutputHelper
 
 		private string _msgBuffer = string.Empty;
 
+		private readonly object _barrierLock = new object();
+		private readonly object _responseLock = new object();
+		private readonly ManualResetEvent _responseReceived = new ManualResetEvent(false);
+		private string _deviceResponse;
+		private string _expectedAnswerPrefix;
+
 		protected abstract string LoopingThreadName { get; }
 
 		protected abstract void OnOpen();
@@ -110,6 +116,7 @@ namespace InputOutputHelper
 					{
 						if (!string.IsNullOrWhiteSpace(msgs[i]))
 						{
+							CheckResponse(msgs[i]);
 							RaiseMessageReceived(msgs[i]);
 
 							if (_logger != null)
@@ -119,6 +126,40 @@ namespace InputOutputHelper
 
 					_msgBuffer = msgs[msgs.Length - 1];
 				}
+			}
+		}
+
+		private void CheckResponse(string response)
+		{
+			lock (_responseLock)
+			{
+				if (string.IsNullOrEmpty(_expectedAnswerPrefix) || !response.StartsWith(_expectedAnswerPrefix))
+					return;
+			}
+
+			_deviceResponse = response;
+			_responseReceived.Set();
+		}
+
+		public string GetResponseForMessage(string message, string expectedAnswerPrefix, int readTimeoutMs = 1000)
+		{
+			lock (_barrierLock)
+			{
+				string response = null;
+				_responseReceived.Reset();
+
+				_expectedAnswerPrefix = expectedAnswerPrefix;
+				SendMessage(message);
+
+				if (_responseReceived.WaitOne(readTimeoutMs))
+					response = _deviceResponse;
+
+				lock (_responseLock)
+				{
+					_expectedAnswerPrefix = null;
+				}
+
+				return response;
 			}
 		}
 
