@@ -38,6 +38,7 @@ namespace InputOutputHelper
 				throw new ArgumentException("connectionParams parameter is bad type.");
 
 			_receivedMessageDelimiters = receivedMessageDelimiter;
+			_msgBuffer = string.Empty;
 
 			base.Open((ComDataParameters)connectionParams);
 		}
@@ -81,7 +82,10 @@ namespace InputOutputHelper
 			{
 				string cmd = ReadString();
 				foreach (char c in cmd)
+				{
+					CheckResponse(c.ToString());
 					RaiseMessageReceived(c.ToString());
+				}
 			}
 			else
 			{
@@ -120,10 +124,10 @@ namespace InputOutputHelper
 			{
 				if (string.IsNullOrEmpty(_expectedAnswerPrefix) || !response.StartsWith(_expectedAnswerPrefix))
 					return;
-			}
 
-			_deviceResponse = response;
-			_responseReceived.Set();
+				_deviceResponse = response;
+				_responseReceived.Set();
+			}
 		}
 
 		public string GetResponseForMessage(string message, string expectedAnswerPrefix, int readTimeoutMs = DefaultTimeoutMs)

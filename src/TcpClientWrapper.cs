@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace InputOutputHelper
 {
@@ -25,11 +24,8 @@ namespace InputOutputHelper
 		{
 			try
 			{
-				while (true)
-				{
-					ReceiveMessages();
-					Thread.Sleep(1);
-				}
+				ReceiveMessages();
+				IsOpen = false;
 			}
 			catch (Exception ex)
 			{

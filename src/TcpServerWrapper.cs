@@ -29,11 +29,12 @@ namespace InputOutputHelper
 		[DebuggerHidden]
 		protected override void Listen()
 		{
-			while (!_closeRequsted)
+			TcpListener server = _server;
+			while (!_closeRequsted && server == _server)
 			{
 				try
 				{
-					TcpClient client = _server.AcceptTcpClient();
+					TcpClient client = server.AcceptTcpClient();
 
 					if (!Equals(_activeClient, client))
 					{

@@ -36,7 +36,7 @@ namespace InputOutputHelper
 
 		protected InternetProtocolParameters ConnectionParameters { get; private set; }
 
-		public bool IsOpen { get; private set; }
+		public bool IsOpen { get; protected set; }
 
 		public void Open(DigitalConnectionParameters connectionParams, params string[] receivedMessageDelimiters)
 		{
@@ -104,6 +104,7 @@ namespace InputOutputHelper
 		{
 			int bytesRead;
 			byte[] data = new byte[1024];
+			_msgBuffer = string.Empty;
 			while ((bytesRead = Stream.Read(data, 0, data.Length)) != 0)
 			{
 				_msgBuffer += System.Text.Encoding.ASCII.GetString(data, 0, bytesRead);
@@ -135,10 +136,10 @@ namespace InputOutputHelper
 			{
 				if (string.IsNullOrEmpty(_expectedAnswerPrefix) || !response.StartsWith(_expectedAnswerPrefix))
 					return;
-			}
 
-			_deviceResponse = response;
-			_responseReceived.Set();
+				_deviceResponse = response;
+				_responseReceived.Set();
+			}
 		}
 
 		public string GetResponseForMessage(string message, string expectedAnswerPrefix, int readTimeoutMs = 1000)

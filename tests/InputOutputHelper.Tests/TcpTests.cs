@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 
 using Xunit;
 
@@ -103,6 +104,19 @@ namespace InputOutputHelper.Tests
 				Assert.Equal("second", Wait.Next(_serverReceived));
 				_server.SendMessage("reply\r\n");
 				Assert.Equal("reply", Wait.Next(secondReceived));
+			}
+		}
+
+		[Fact]
+		public void ClientReportsClosedWhenTheServerCloses()
+		{
+			using (TcpClientWrapper client = OpenClient(new BlockingCollection<string>()))
+			{
+				client.SendMessage("hello\r\n");
+				Assert.Equal("hello", Wait.Next(_serverReceived));
+
+				_server.Dispose();
+				Assert.True(SpinWait.SpinUntil(() => !client.IsOpen, Wait.TimeoutMs), "The client still reports open.");
 			}
 		}
 
