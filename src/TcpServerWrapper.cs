@@ -13,13 +13,13 @@ namespace InputOutputHelper
 		private TcpClient _activeClient;
 		private TcpListener _server;
 
-		private bool _closeRequsted;
+		private bool _closeRequested;
 
 		protected override string LoopingThreadName => "TCP Server";
 
 		protected override void OnOpen()
 		{
-			_closeRequsted = false;
+			_closeRequested = false;
 
 			IPAddress localAddr = IPAddress.Parse(ConnectionParameters.ServerAddress);
 			_server = new TcpListener(localAddr, ConnectionParameters.PortNumber);
@@ -30,7 +30,7 @@ namespace InputOutputHelper
 		protected override void Listen()
 		{
 			TcpListener server = _server;
-			while (!_closeRequsted && server == _server)
+			while (!_closeRequested && server == _server)
 			{
 				try
 				{
@@ -58,7 +58,7 @@ namespace InputOutputHelper
 
 		public override void CloseIfAny()
 		{
-			_closeRequsted = true;
+			_closeRequested = true;
 
 			base.CloseIfAny();
 
