@@ -228,7 +228,7 @@ namespace InputOutputHelper
 	{
 		public EndPointServerParameters()
 		{
-			PortNumber = 5854;
+			PortNumber = InternetProtocolParameters.DefaultPortName;
 		}
 
 		[Browsable(false)]
