@@ -80,8 +80,7 @@ namespace InputOutputHelper
 		{
 			if (_readCharsOnly)
 			{
-				string cmd = ReadString();
-				foreach (char c in cmd)
+				foreach (char c in ReadString())
 				{
 					CheckResponse(c.ToString());
 					RaiseMessageReceived(c.ToString());

@@ -33,9 +33,7 @@ namespace InputOutputHelper
 
 		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
 		{
-			FieldInfo[] fieldInfos = _enumType.GetFields();
-
-			foreach (FieldInfo fi in fieldInfos)
+			foreach (FieldInfo fi in _enumType.GetFields())
 			{
 				DescriptionAttribute attr = (DescriptionAttribute)Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
 

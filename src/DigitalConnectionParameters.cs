@@ -166,8 +166,7 @@ namespace InputOutputHelper
 			get { return _serverAddress; }
 			set
 			{
-				IPAddress ip;
-				if (IPAddress.TryParse(value, out ip))
+				if (IPAddress.TryParse(value, out _))
 					_serverAddress = value;
 				else
 					throw new FormatException("Bad format of server address.");
